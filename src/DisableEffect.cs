@@ -8,35 +8,6 @@ using UnityEngine.InputSystem;
 namespace DisableEffect;
 
 /// <summary>
-/// Per-effect runtime state.
-/// </summary>
-internal sealed class Inst
-{
-    public Entry E;
-    public bool Indicator;
-    public bool Enemy;
-    public bool ProjPart;
-}
-
-/// <summary>
-/// A renderer remembered together with its owning instance.
-/// </summary>
-internal sealed class HiddenRenderer
-{
-    public Renderer R;
-    public Inst I;
-    public HiddenRenderer(Renderer r, Inst i) { R = r; I = i; }
-}
-
-/// <summary>Same as HiddenRenderer, for behaviours such as particle emitters.</summary>
-internal sealed class HiddenBehaviour
-{
-    public Behaviour B;
-    public Inst I;
-    public HiddenBehaviour(Behaviour b, Inst i) { B = b; I = i; }
-}
-
-/// <summary>
 /// A key name, resolved again whenever the text changes.
 /// </summary>
 internal sealed class Binding
