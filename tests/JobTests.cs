@@ -102,6 +102,6 @@ public class JobTests
         Engine.Run(1f);
         var lines = log.Where(l => l.StartsWith("Info effect [")).ToList();
         Assert.Equal(2, lines.Count);
-            Assert.Contains("Info effect [particle] -> Chaos Volley (Chaos Magic) INDICATOR(shader AimPreview) key=ChaosVolley path=VFX/ChaosVolley/Projectile |  | Custom/AimPreview {Transform,ParticleSystem,ParticleSystemRenderer}", lines);
+        Assert.Contains("Info effect [particle] -> Chaos Volley (Chaos Magic) INDICATOR(shader AimPreview) key=ChaosVolley path=VFX/ChaosVolley/Projectile |  | Custom/AimPreview {Transform,ParticleSystem,ParticleSystemRenderer}", lines);
     });
 }
