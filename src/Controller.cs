@@ -629,7 +629,7 @@ internal static class Controller
         if (!e.Hide) return false;
         if (i.Enemy) return false;                                           // never an enemy's effects
         if (i.Indicator && Plugin.KeepIndicators.Value) return false;        // the circle under your feet
-        if (i.ProjPart && Plugin.KeepProjectiles.Value) return false;        // the bit that travels
+        if (i.ProjPart && Plugin.KeepProjectiles.Value && !e.NoProjectileKeep) return false; // the bit that travels
         if (IsLocked(e)) return false;                                       // barriers, unless switched off
         // Applies to spell entries and school catch-alls only; discovered effects are not
         // affected.
