@@ -35,7 +35,7 @@ internal static class Controller
     internal static readonly Dictionary<string, Entry> Entries = new();
 
     // One placeholder per school, so an effect that matches no known spell still gets a sensible home.
-    private static readonly Entry[] Buckets = new Entry[6];
+    private static readonly Entry[] Buckets = new Entry[SpellDb.Schools.Length];
 
     private static readonly Binding ToggleBinding = new();
     private static readonly Binding MenuBinding = new();
@@ -101,7 +101,6 @@ internal static class Controller
     private static bool _greeted;
     private static bool _rulesDirty;
     private static bool _savePending;
-    private static int _warnings;
     private static int _logged;
     private static float _nextScan;
     private static float _lastAction;
@@ -298,7 +297,7 @@ internal static class Controller
     {
         var list = new List<Entry>();
         // Schools: their spells plus the school's catch-all, and nothing discovered.
-        if (cat >= 0 && cat < 6)
+        if (cat >= 0 && cat < Buckets.Length)
         {
             foreach (var e in SpellDb.Spells) if (e.School == cat) list.Add(e);
             // Matches nothing by name - still hidden as a whole if you ask for the whole school.
